@@ -86,7 +86,15 @@ namespace EvriVio.Setup
 
         private void Application_Startup(object sender, StartupEventArgs e)
         {
-            
+            // 已有同名进程在运行时，把它的窗口带到前台并退出本进程
+            System.Diagnostics.Process current = System.Diagnostics.Process.GetCurrentProcess();
+            System.Diagnostics.Process running = System.Diagnostics.Process.GetProcessesByName(current.ProcessName).FirstOrDefault(p => p.Id != current.Id);
+            if (running != null)
+            {
+                HandleRunningInstance(running);
+                Shutdown();
+                Environment.Exit(0);
+            }
         }
 
         public static void HandleRunningInstance(System.Diagnostics.Process instance)
@@ -122,9 +130,9 @@ namespace EvriVio.Setup
         private static int FindWindow(string titleName, System.Diagnostics.Process instance, ref IntPtr hWnd)
         {
             IntPtr lwnd = IntPtr.Zero;
-            // Passing hWnd as the parent means the next search runs among the children of the
-            // previously found window.
-            lwnd = FindWindowEx(hWnd, IntPtr.Zero, null, titleName);
+            // Passing hWnd as the child to start after means the next search runs among the
+            // top-level windows that follow the previously found one.
+            lwnd = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
             if (lwnd == IntPtr.Zero)
                 return 0;
 
