@@ -113,9 +113,7 @@ namespace WebService
                 Console.WriteLine("  " + field.Key + " = " + field.Value);
             }
 
-            string tag;
-            fields.TryGetValue("tag", out tag);
-            byte[] answer = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { tag, errcode = refusal == null ? 0 : 1, message = refusal ?? "ok" }));
+            byte[] answer = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { errcode = refusal == null ? 0 : 1, message = refusal ?? "ok" }));
             context.Response.ContentType = "application/json; charset=utf-8";
             context.Response.OutputStream.Write(answer, 0, answer.Length);
             context.Response.Close();

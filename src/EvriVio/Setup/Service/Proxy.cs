@@ -117,9 +117,9 @@ namespace EvriVio.Setup.Service
                 if (result.errcode == 0) { return result.Data; }
                 else
                 {
-                    // Tag 120 marks an error report. Not reporting its own failures keeps reports
-                    // from triggering more reports.
-                    if (result.tag != "120")
+                    // Tag 120 in the signed parameters marks an error report. Not reporting its own
+                    // failures keeps reports from triggering more reports.
+                    if (!http.Parameters.Contains("&tag=120&"))
                     {
                         BugToWeb bugToWeb = new BugToWeb("", result.message, 
                             "接口返回错误", "http接口", ErrorLevel.Warn, http.Parameters.Replace("&", "@@@"), JsonConvert.SerializeObject(new { result })
