@@ -136,9 +136,8 @@ namespace EvriVio.Setup.Service
         public static void WebEnvirmentInit()
         {
             System.GC.Collect();
-            System.Net.ServicePointManager.ServerCertificateValidationCallback =
-                              new System.Net.Security.RemoteCertificateValidationCallback(ValidateServerCertificate);
-            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | (SecurityProtocolType)768 | (SecurityProtocolType)3072;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidateServerCertificate;
+            System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
         }
     }
 }
