@@ -129,10 +129,9 @@ namespace EvriVio.Setup
         /// </summary>
         private static int FindWindow(string titleName, System.Diagnostics.Process instance, ref IntPtr hWnd)
         {
-            IntPtr lwnd = IntPtr.Zero;
             // Passing hWnd as the child to start after means the next search runs among the
             // top-level windows that follow the previously found one.
-            lwnd = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
+            IntPtr lwnd = FindWindowEx(IntPtr.Zero, hWnd, null, titleName);
             if (lwnd == IntPtr.Zero)
                 return 0;
 

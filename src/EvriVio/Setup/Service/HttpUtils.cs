@@ -71,9 +71,8 @@ namespace EvriVio.Setup.Service
                 // '&' becomes "@@@" so the whole parameter string stays inside a single report
                 // field.
                 BugToWeb bugToWeb = new BugToWeb("", ex.ToString(), "接口连接错误", "http接口", ErrorLevel.Error, url.Parameters.Replace("&", "@@@"));
-                System.Threading.WaitCallback waitcallback = w => Proxy.BugFeedback(bugToWeb);
                 // Queued on the thread pool so the throw below does not wait on the report.
-                System.Threading.ThreadPool.QueueUserWorkItem(waitcallback);
+                ThreadPool.QueueUserWorkItem(w => Proxy.BugFeedback(bugToWeb));
             }
 
             // Only the query part goes into the message, e.g. "a/b?guid=g" gives "guid=g". Without

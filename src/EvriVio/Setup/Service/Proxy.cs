@@ -65,8 +65,7 @@ namespace EvriVio.Setup.Service
             //拼接 & 与 对密钥进行MD5加密
             string md5Str = Encrypt.CreateMD5UniqueID(Encrypt.CreateMD5UniqueID(str.Trim('&')) + secret1);
             urlStr += "&secret=" + md5Str;
-            var parameter = urlStr.Trim('&');
-            return parameter;
+            return urlStr.Trim('&');
         }
 
         private static string AddOtherSystemInfo(string input, string guid)
@@ -103,8 +102,7 @@ namespace EvriVio.Setup.Service
         private static JsonRoot VisitAndReturnAll(HttpURL http)
         {
             HttpArrangement(http);
-            var result = HttpUtils.httpPost(http, 3);
-            return result;
+            return HttpUtils.httpPost(http, 3);
         }
 
         private static object Visit(HttpURL http)
@@ -125,8 +123,7 @@ namespace EvriVio.Setup.Service
                             "接口返回错误", "http接口", ErrorLevel.Warn, http.Parameters.Replace("&", "@@@"), JsonConvert.SerializeObject(new { result })
                           );
 
-                        System.Threading.WaitCallback waitcallback = w => BugFeedback(bugToWeb);
-                        System.Threading.ThreadPool.QueueUserWorkItem(waitcallback);
+                        ThreadPool.QueueUserWorkItem(w => BugFeedback(bugToWeb));
                     }
                 }
             }

@@ -36,8 +36,8 @@ namespace EvriVio.Setup.Utils
             if (System.IO.File.Exists(lnk) && ShortcutTargetPathCompare(lnk, targetPath))
                 return;
 
-            object shell = new WshShell();
-            IWshShortcut shortcut = (IWshShortcut)((WshShell)shell).CreateShortcut(lnk);
+            WshShell shell = new WshShell();
+            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(lnk);
             
             shortcut.TargetPath = targetPath;
             // Starts the program in its own folder, so its relative paths resolve next to the
@@ -109,10 +109,10 @@ namespace EvriVio.Setup.Utils
         //创建桌面快捷方式时先判断同名的快捷方式指向的路径，如相同则不再创建快捷方式
         private static bool ShortcutTargetPathCompare(string shortcutName, string targetNew)
         {
-            object shell = new WshShell();
+            WshShell shell = new WshShell();
             // On an existing path this only loads the shortcut; nothing is saved. The == test is
             // ordinal and case-sensitive, so a case difference counts as a different target.
-            IWshShortcut shortcut = (IWshShortcut)((WshShell)shell).CreateShortcut(shortcutName);
+            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutName);
             return targetNew==shortcut.TargetPath;
         }
 
