@@ -17,12 +17,12 @@ namespace EvriVio.Setup.Service
     public class HttpUtils
     {
         /// <summary>
-        /// retryTimtes counts total attempts, not extra ones. With 0 or less no call is made and an
+        /// retryTimes counts total attempts, not extra ones. With 0 or less no call is made and an
         /// empty JsonRoot is returned.
         /// </summary>
-        public static JsonRoot httpPost(HttpURL url, int retryTimtes = 1)
+        public static JsonRoot httpPost(HttpURL url, int retryTimes = 1)
         {
-            return Retry(Post, url, retryTimtes);
+            return Retry(Post, url, retryTimes);
         }
 
         private static JsonRoot Retry(Func<HttpURL, JsonRoot> fun, HttpURL url, int retryTimes)

@@ -22,7 +22,7 @@ namespace EvriVio.Setup.Service
         internal static string BaseUrl = "https://nzk.fonts.example";
         internal static readonly string mac = "";
         internal static readonly string sysVersion = "";
-        private static readonly string secret1 = "<SIGNING_SECRET>";
+        private static readonly string secret = "<SIGNING_SECRET>";
         private static readonly string sourceType = "zentelin";
 
 
@@ -47,7 +47,7 @@ namespace EvriVio.Setup.Service
         /// sort puts "SystemVersion" before lowercase keys, tag=120 always sits between two
         /// '&amp;'.
         /// </summary>
-        private static string AddScrect(string jsonString, string guid)
+        private static string AddSecret(string jsonString, string guid)
         {
             jsonString = AddOtherSystemInfo(jsonString, guid);
             Dictionary<string, string> dic = JsonConvert.DeserializeObject<Dictionary<string, string>>(jsonString);
@@ -63,7 +63,7 @@ namespace EvriVio.Setup.Service
                 str += "&" + item.Key + "=" + item.Value;
             }
             //拼接 & 与 对密钥进行MD5加密
-            string md5Str = Encrypt.CreateMD5UniqueID(Encrypt.CreateMD5UniqueID(str.Trim('&')) + secret1);
+            string md5Str = Encrypt.CreateMD5UniqueID(Encrypt.CreateMD5UniqueID(str.Trim('&')) + secret);
             urlStr += "&secret=" + md5Str;
             return urlStr.Trim('&');
         }
@@ -71,8 +71,8 @@ namespace EvriVio.Setup.Service
         private static string AddOtherSystemInfo(string input, string guid)
         {
             JObject jo = JsonConvert.DeserializeObject<JObject>(input);
-            string[] InstalationPackageVersion = Application.ProductVersion.Split(new char[] { '.', '_' });
-            string alias_version = InstalationPackageVersion[1] + InstalationPackageVersion[2] + InstalationPackageVersion[3];
+            string[] versionParts = Application.ProductVersion.Split(new char[] { '.', '_' });
+            string alias_version = versionParts[1] + versionParts[2] + versionParts[3];
             Add(jo, "version", Application.ProductVersion + "_beta");
             Add(jo, "alias_version", alias_version);
             Add(jo, "system", "Windows");
@@ -95,7 +95,7 @@ namespace EvriVio.Setup.Service
         {
             // The same guid goes into both the query string and the signed body.
             string guid = Guid.NewGuid().ToString();
-            http.Parameters = AddScrect(http.Parameters, guid);
+            http.Parameters = AddSecret(http.Parameters, guid);
             http.Url = http.Url + "?guid=" + guid;
         }
 
