@@ -59,22 +59,22 @@ namespace EvriVio.Setup.Utils
         /// <param name="iconLocation">icon指向路径</param>
         public static void CreateShortCutOnStartMenu(string shortcutName, string targetPath, string description = null, string iconLocation = null)
         {
-            string desktop_strartmenu = Environment.GetFolderPath(Environment.SpecialFolder.Programs);//开始菜单目录
+            string startMenuDir = Environment.GetFolderPath(Environment.SpecialFolder.Programs);//开始菜单目录
 
             string excuteProgramDir = Path.GetDirectoryName(targetPath);
 
-            string excuteConfigFile = Path.Combine(excuteProgramDir, shortcutName + ".lnk");
+            string preparedShortcut = Path.Combine(excuteProgramDir, shortcutName + ".lnk");
 
             // A prepared shortcut beside the target takes priority and is copied over any existing
             // one. Description and icon are then ignored. Example: target C:\App\a.exe with name
             // "Font" looks for C:\App\Font.lnk.
-            if (System.IO.File.Exists(excuteConfigFile))
+            if (System.IO.File.Exists(preparedShortcut))
             {
-                System.IO.File.Copy(excuteConfigFile, Path.Combine(desktop_strartmenu, shortcutName + ".lnk"), true);
+                System.IO.File.Copy(preparedShortcut, Path.Combine(startMenuDir, shortcutName + ".lnk"), true);
             }
             else
             {
-                CreateShortcut(desktop_strartmenu, shortcutName, targetPath, description, iconLocation);
+                CreateShortcut(startMenuDir, shortcutName, targetPath, description, iconLocation);
             }
         }
 
@@ -87,32 +87,32 @@ namespace EvriVio.Setup.Utils
         /// <param name="iconLocation">icon指向路径</param>
         public static void CreateShortcutOnDesktop(string shortcutName, string targetPath, string description = null, string iconLocation = null)
         {
-            string desktop_strartmenu = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);//桌面目录
+            string desktopDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);//桌面目录
 
             string excuteProgramDir = Path.GetDirectoryName(targetPath);
 
-            string excuteConfigFile = Path.Combine(excuteProgramDir, shortcutName + ".lnk");
+            string preparedShortcut = Path.Combine(excuteProgramDir, shortcutName + ".lnk");
 
             // Same rule as the start-menu variant: a prepared .lnk beside the target wins over
             // building a new one.
-            if (System.IO.File.Exists(excuteConfigFile))
+            if (System.IO.File.Exists(preparedShortcut))
             {
-                System.IO.File.Copy(excuteConfigFile, Path.Combine(desktop_strartmenu, shortcutName + ".lnk"), true);
+                System.IO.File.Copy(preparedShortcut, Path.Combine(desktopDir, shortcutName + ".lnk"), true);
             }
             else
             {
-                CreateShortcut(desktop_strartmenu, shortcutName, targetPath, description, iconLocation);
+                CreateShortcut(desktopDir, shortcutName, targetPath, description, iconLocation);
             }
         }
 
 
         //创建桌面快捷方式时先判断同名的快捷方式指向的路径，如相同则不再创建快捷方式
-        private static bool ShortcutTargetPathCompare(string shortcutName, string targetNew)
+        private static bool ShortcutTargetPathCompare(string shortcutPath, string targetNew)
         {
             WshShell shell = new WshShell();
             // On an existing path this only loads the shortcut; nothing is saved. The == test is
             // ordinal and case-sensitive, so a case difference counts as a different target.
-            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutName);
+            IWshShortcut shortcut = (IWshShortcut)shell.CreateShortcut(shortcutPath);
             return targetNew==shortcut.TargetPath;
         }
 
@@ -121,14 +121,14 @@ namespace EvriVio.Setup.Utils
             // The extension check ignores case, so "Font" and "Font.LNK" both work. File.Delete
             // does not fail when the file is absent.
             if (!(shortcutName.ToLower().EndsWith(".lnk"))) shortcutName += ".lnk";
-            string desktop_strartmenu = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);//桌面目录
-            System.IO.File.Delete(Path.Combine(desktop_strartmenu, shortcutName));
+            string desktopDir = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);//桌面目录
+            System.IO.File.Delete(Path.Combine(desktopDir, shortcutName));
         }
         public static void DeleteShortcutOnStartMenu(string shortcutName)
         {
             if (!(shortcutName.ToLower().EndsWith(".lnk"))) shortcutName += ".lnk";
-            string desktop_strartmenu = Environment.GetFolderPath(Environment.SpecialFolder.Programs);//开始菜单目录
-            System.IO.File.Delete(Path.Combine(desktop_strartmenu, shortcutName));
+            string startMenuDir = Environment.GetFolderPath(Environment.SpecialFolder.Programs);//开始菜单目录
+            System.IO.File.Delete(Path.Combine(startMenuDir, shortcutName));
         }
     }
 }
